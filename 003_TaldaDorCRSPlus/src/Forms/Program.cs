@@ -1,0 +1,72 @@
+using System;
+using System.Windows.Forms;
+using TaldaDor.CRSPlus.Forms.Classes;
+using TaldaDor.Database;
+using TaldaDor.CRSPlus.Classes;
+using System.Data.OleDb;
+using System.IO;
+
+namespace TaldaDor.CRSPlus.Forms
+{
+	static class Program
+	{
+        [STAThread]
+        static void Main()
+        {
+            String s="";
+            String t="";
+
+            //Step 1: Read INI file.
+            try
+            {
+                s=Interop.IniReadValue("Databases","Registry");
+                // Keeps only the text from "server" on, so anything before it in the Registry
+                // setting is dropped; if "server" is absent, IndexOf returns -1 and Substring
+                // throws, reaching the format message below.
+                s=s.Substring(s.ToLower().IndexOf("server"));
+                // Cuts the ";network" part and everything after it, but only when it follows the
+                // start of the trimmed string.
+                if(s.ToLower().IndexOf(";network")>0)
+                {
+                    s=s.Substring(0,s.ToLower().IndexOf(";network"));
+                }
+
+                t=Interop.IniReadValue("Databases","control");
+                Interop.IniReadValue("Databases", "catvals");
+            }
+            catch(Exception ex)
+            {
+                MessageBox.Show (ex.Message + "\r\nConnection string format may not be correct.\r\n Connection string: " + s);
+                return;
+            }
+
+            //Step 2: Set connections.
+            try
+            {
+                Global.db=new RegistryData();
+                // The last argument, 180, is passed to Connect along with the registry and control
+                // strings.
+                Global.NAACCRDictionary=Global.db.Connect(s, t, 180);
+                UserManager.ConnectionString=s;
+                Global.db.CatvalsConnection=new OleDbConnection(Interop.IniReadValue("Databases","catvals"));
+            }
+            catch(Exception ex)
+            {
+                // A connection failure is only reported; the form still opens afterwards.
+                MessageBox.Show (ex.Message + "\r\n" + s);
+            }
+
+            //Step 3: Connect to database and open form.
+            Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
+			Application.EnableVisualStyles();
+			Application.SetCompatibleTextRenderingDefault(false);
+			Application.Run(new NPCRCallforData());
+        }
+
+        public static String GetAppPath()
+        {
+            return Path.GetDirectoryName(Application.ExecutablePath);
+        }
+	} /*Program*/
+} /*ns*/

@@ -6,7 +6,7 @@ using System.Globalization;
 
 namespace TaldaDor.Utilities
 {
-    public class StringFunctions
+    public static class StringFunctions
     {
         public static bool IsNumeric(string test)
         {
@@ -22,7 +22,7 @@ namespace TaldaDor.Utilities
                 return false;
             }
         }
-        public static bool ExistsInList(string checkvalue, string List)
+        public static bool ExistsInList(this string checkvalue, string List)
         {
             // Line breaks are removed so a list pasted over several lines splits on commas alone.
             List = List.Replace("\r", "").Replace("\n", "");
@@ -120,7 +120,7 @@ namespace TaldaDor.Utilities
             SourceString.Insert(start, ReplaceString);
             return Leftovers;
         }
-        public string BuildWhereForListAndRange(string DtaFieldName, string RangeExpression, bool IsNumeric)
+        public static string BuildWhereForListAndRange(string DtaFieldName, string RangeExpression, bool IsNumeric)
         {
             string[] ranges = RangeExpression.Split(',');
             string tmpwhere_in = "";

@@ -17,8 +17,8 @@ namespace TaldaDor.Database
     /// </summary>
     public class DatabaseManager
     {
-        private SqlTransaction _trans;
-        private Dictionary<int, NAACCRDictionaryItem> _naaccrlayout;
+        protected SqlTransaction _trans;
+        protected Dictionary<int, NAACCRDictionaryItem> _naaccrlayout;
         public int CommandTimeout { get; set; }
         public OleDbConnection ControlConnection { get; set; }
         public SqlConnection Connection { get; set; }
@@ -115,6 +115,7 @@ namespace TaldaDor.Database
                     item.ItemLongName = dr["Description"].ToString();
                     item.ItemStart = short.Parse(dr["ColumnStart"].ToString());
                     item.ItemLength = short.Parse(dr["FieldLength"].ToString());
+                    item.ItemJustification = dr["Justification"].ToString();
                     item.ItemPromptType = dr["Prompting"].ToString();
                     item.ItemPromptValue = dr["PromptingValue"].ToString();
                     item.ItemProtected = bool.Parse(dr["protected"].ToString());

@@ -207,12 +207,12 @@ namespace TaldaDor.Database
                         {
                             if (IsNumeric == false)
                             {
-                                //if we added some other ranges do not add the field name again so add and
-                                whereRange = whereRange + " AND (" + DtaFieldName + ">=" + QuoteLiteral(s.Split('-')[0]) + " AND " + DtaFieldName + "<=" + QuoteLiteral(s.Split('-')[1]) + ")";
+                                //each further range is another alternative, so it is joined with OR
+                                whereRange = whereRange + " OR (" + DtaFieldName + ">=" + QuoteLiteral(s.Split('-')[0]) + " AND " + DtaFieldName + "<=" + QuoteLiteral(s.Split('-')[1]) + ")";
                             }
                             else
                             {
-                                whereRange = whereRange + " AND (" + DtaFieldName + ">=" + NumericLiteral(s.Split('-')[0]) + " AND " + DtaFieldName + "<=" + NumericLiteral(s.Split('-')[1]) + ")";
+                                whereRange = whereRange + " OR (" + DtaFieldName + ">=" + NumericLiteral(s.Split('-')[0]) + " AND " + DtaFieldName + "<=" + NumericLiteral(s.Split('-')[1]) + ")";
                             }
                         }
 

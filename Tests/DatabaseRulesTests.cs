@@ -1,0 +1,60 @@
+extern alias program;
+using System;
+using System.Collections.Generic;
+using program::TaldaDor.Constants;
+using program::TaldaDor.CSInterop;
+using program::TaldaDor.Database;
+using Xunit;
+
+namespace TaldaDor.Tests
+{
+    public class SummarizeErrorCodeTests
+    {
+        [Fact]
+        public void SummarizeErrorCode_ReportsOnlyTheBlocksAskedFor()
+        {
+            long code = CS.EXTAJCCFAIL | CS.STAGE2000FAIL;
+            string all = CS.SummarizeErrorCode(code, true, true, true, true);
+            Assert.Contains("There was a Collaborative Stage Failure.", all);
+            Assert.Contains("T lookup failed.", all);
+            Assert.DoesNotContain("N lookup failed.", all);
+            Assert.Contains("SEER Summary Stage 2000 lookup failed.", all);
+            Assert.Equal("", CS.SummarizeErrorCode(code, false, true, true, false));
+            Assert.Equal("", CS.SummarizeErrorCode(0, true, true, true, true));
+        }
+
+        [Fact]
+        public void SummarizeErrorCode_DescribesAjcc7Evals()
+        {
+            string text = CS.SummarizeErrorCode(CS.NODESEVALAJCC7FAIL, false, true, false, false);
+            Assert.Contains("An AJCC7 Eval lookup failed.", text);
+            Assert.Contains("N eval lookup failed.", text);
+            Assert.DoesNotContain("AJCC7 TNM or Stage Group", text);
+        }
+    }
+
+    public class IncidentExtractTests
+    {
+        [Fact]
+        public void GetIncidentExtractResult_FiltersStateCountiesAndFullDates()
+        {
+            string where = ExtractManager.GetIncidentExtractResult(new DateTime(2010, 1, 1), new DateTime(2010, 12, 31),
+                IncidentExtractIncludeOption.Dated, "O'K", new List<string> { "001", "A1'" });
+            Assert.StartsWith(" medicalsum.DxState = 'O''K' AND medicalsum.DxCounty IN ( 001,'A1''')", where);
+            Assert.Contains("medicalsum.DxDate >= '20100101' AND medicalsum.DxDate <= '20101231' AND len(medicalsum.DxDate) = 8", where);
+            Assert.Contains("Left(medicalsum.PSite,3) = 'C53'", where);
+        }
+
+        [Fact]
+        public void GetIncidentExtractResult_ComparesOnlyTheDatePartsOfTheOption()
+        {
+            Func<IncidentExtractIncludeOption, string> where = o => ExtractManager.GetIncidentExtractResult(
+                new DateTime(2009, 3, 5), new DateTime(2011, 7, 9), o, "WA", new List<string>());
+            Assert.Contains("substring(medicalsum.DxDate,1,6) >= '200903' AND substring(medicalsum.DxDate,1,6) <= '201107'", where(IncidentExtractIncludeOption.MonthAndYear));
+            Assert.Contains("substring(medicalsum.DxDate,1,4) >= '2009' AND substring(medicalsum.DxDate,1,4) <= '2011'", where(IncidentExtractIncludeOption.Year));
+            Assert.Contains("(medicalsum.DxDate = '')", where(IncidentExtractIncludeOption.NoDate));
+            Assert.DoesNotContain("DxCounty", where(IncidentExtractIncludeOption.NoDate));
+            Assert.DoesNotContain("DxDate >=", where(IncidentExtractIncludeOption.Dated_Year));
+        }
+    }
+}

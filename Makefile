@@ -7,6 +7,7 @@ RUN = MONO_IOMAP=all LD_LIBRARY_PATH=$(CURDIR)/build/native xvfb-run -a mono
 .PHONY: build test start
 
 build:
+	$(MAKE) -C stubs/native
 	dotnet build -nologo -v q Tests/TaldaDor.Tests.csproj
 
 test: build

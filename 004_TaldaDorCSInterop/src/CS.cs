@@ -799,10 +799,9 @@ using System.Runtime.InteropServices;
            card.site = naaccrrecord.NAACCRItems[naaccrrecord.GetItemByName("PSite").ItemNumber].ItemValue.PadRight(5).ToCharArray();
            card.hist = naaccrrecord.NAACCRItems[naaccrrecord.GetItemByName("HistTypeICDO3").ItemNumber].ItemValue.PadRight(4).ToCharArray();
 
-           // Only the first 4 characters of DxDate are meant to reach the card. For example,
-           // "20120315" pads to itself, which is 8 characters, so it does not fit the 4-character
-           // field any more than an overlong site does.
-           card.diagnosis_year = naaccrrecord.NAACCRItems[naaccrrecord.GetItemByName("DxDate").ItemNumber].ItemValue.PadRight(4).ToCharArray();
+           // Only the year, the first 4 characters of DxDate, reaches the card. For example,
+           // "20120315" gives "2012", and a blank date gives 4 spaces.
+           card.diagnosis_year = naaccrrecord.NAACCRItems[naaccrrecord.GetItemByName("DxDate").ItemNumber].ItemValue.PadRight(4).Substring(0, 4).ToCharArray();
            card.csver_original = naaccrrecord.NAACCRItems[naaccrrecord.GetItemByName("CSVerInputOrig").ItemNumber].ItemValue.PadRight(6).ToCharArray();
 
            // Behav and grade are read outside any try block. An empty ItemValue makes

@@ -8,6 +8,7 @@ RUN = MONO_IOMAP=all LD_LIBRARY_PATH=$(CURDIR)/build/native xvfb-run -a mono
 
 build:
 	$(MAKE) -C stubs/native
+	dotnet build -nologo -v q stubs/sqlserver/SqlServerStub.csproj
 	dotnet build -nologo -v q Tests/TaldaDor.Tests.csproj
 
 test: build

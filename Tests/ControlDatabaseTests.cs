@@ -119,7 +119,6 @@ namespace TaldaDor.Tests
             OleDbConnection cn = TestDatabases.Open("control.sql");
             RegistryData db = new RegistryData { ControlConnection = cn };
             ExtractData ed = new ExtractData { RegistryDB = db, ControlConnection = cn };
-            Assert.Equal(160, ed.GetCurrentNAACCRVersion());
             Assert.Equal("ctlnaaccr16", db.GetControlTablename());
             Assert.False(ed.IsCERInstall());
             Assert.False(ed.IsPCORInstall());
@@ -129,6 +128,7 @@ namespace TaldaDor.Tests
             Assert.False(ed.IsPCORInstall());
             TestDatabases.Execute(cn, "update ctlnaaccr16 set ctl_array_crs = -1 where Naaccr_Item_no = 37");
             Assert.True(ed.IsPCORInstall());
+            Assert.Equal(160, ed.GetCurrentNAACCRVersion());
         }
     }
 }

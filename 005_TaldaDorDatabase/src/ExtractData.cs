@@ -46,7 +46,7 @@ namespace TaldaDor.Database
             cmd.Connection = RegistryDB.RegistryConnection;
             cmd.CommandText = mySmallQuery;
             cmd.CommandTimeout = 180;
-            SqlDataReader readCounts = cmd.ExecuteReader();
+            using (SqlDataReader readCounts = cmd.ExecuteReader())
             if (readCounts.Read() && int.Parse(readCounts[0].ToString()) == 0)
             {
                 return true;

@@ -188,6 +188,8 @@ namespace SqlServerStub
                 if (!inProc) reply.Done(done, 0, 0, 0);
                 return true;
             }
+            // SqlClient appends the SET options that end a schema-only read without a semicolon.
+            batch = Regex.Replace(batch, @"\s+(?=set\s+(fmtonly|no_browsetable)\s+(on|off)\b)", ";", RegexOptions.IgnoreCase);
             foreach (string statement in Split(batch))
             {
                 try
@@ -196,6 +198,7 @@ namespace SqlServerStub
                 }
                 catch (Exception e)
                 {
+                    if (Environment.GetEnvironmentVariable("SQLSTUB_TRACE") != null) Console.Error.WriteLine(statement + "\n  " + e.Message);
                     reply.Error(50000, e.Message);
                     if (!inProc) reply.Done(done, Tds.DoneError, 0, 0);
                     return false;

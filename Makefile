@@ -13,3 +13,6 @@ build:
 
 test: build
 	$(RUN) $(XUNIT) build/tests/TaldaDor.Tests.dll
+
+start: build
+	bash start.sh

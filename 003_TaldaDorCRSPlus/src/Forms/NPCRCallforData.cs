@@ -28,7 +28,7 @@ namespace TaldaDor.CRSPlus.Forms
         public NPCRCallforData()
         {
             Text = "NPCR Call for Data";
-            ClientSize = new Size(520, 400);
+            ClientSize = new Size(640, 400);
             cboRecordType.Items.AddRange(new object[] { "I", "C" });
             cboRecordType.SelectedIndex = 0;
             Control[][] rows = {

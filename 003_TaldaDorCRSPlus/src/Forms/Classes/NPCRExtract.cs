@@ -560,7 +560,7 @@ namespace TaldaDor.CRSPlus.Forms.Classes
                     returnval = true;
                 }
             }
-            else if ((ItemNum.ToString().ExistsInList("2800, 2810, 2820, 2830, 2840, 2850, 2860, 2935, 2936, 2937, 3000, 3020, 3430, 3769)") && DxYear < 2004))
+            else if ((ItemNum.ToString().ExistsInList("2800, 2810, 2820, 2830, 2840, 2850, 2860, 2935, 2936, 2937, 3000, 3020, 3430, 3769") && DxYear < 2004))
             {
                 returnval = true;
             }

@@ -83,7 +83,7 @@ namespace TaldaDor.Tests
             List<string> shown = MessageBoxes.Close(window.RunExtract);
             report = Application.OpenForms.OfType<ExtractReportViewer>().LastOrDefault();
             if (report != null) report.Close();
-            Assert.Empty(Application.OpenForms.OfType<WaitForm>().Where(f => f.Visible));
+            Assert.DoesNotContain(Application.OpenForms.OfType<WaitForm>(), f => f.Visible);
             window.Dispose();
             return shown;
         }

@@ -103,7 +103,7 @@ namespace TaldaDor.Tests
             Assert.Equal(390, t.Rows.Cast<DataRow>().Single()[0]);
             DataTable refused = null;
             Assert.Contains("Only Select statements", MessageBoxes.Close(() => refused = ExtractManager.GetSQLQueryToolResults("update Users set Name = 'x'")).Single());
-            Assert.Equal(0, refused.Columns.Count);
+            Assert.Empty(refused.Columns);
         }
 
         [Fact]

@@ -7,15 +7,13 @@ namespace TaldaDor.Entity
 {
     /// <summary>
     /// The items of one record, keyed by item number. Each record makes its own items from the
-    /// layout, so records built from one layout do not share values.
+    /// layout, so records built from one layout do not share values. The record length names the
+    /// record type the items are meant for; the items are the same for every length.
     /// </summary>
     public class NaaccrRecord : IEnumerable<KeyValuePair<int, NaaccrItem>>
     {
-        private readonly NAACCRRecordLength _length;
-
         public NaaccrRecord(Dictionary<int, NAACCRDictionaryItem> layout, NAACCRRecordLength length)
         {
-            _length = length;
             NAACCRItems = new Dictionary<int, NaaccrItem>();
             foreach (KeyValuePair<int, NAACCRDictionaryItem> e in layout)
             {

@@ -1,6 +1,8 @@
 extern alias program;
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 using program::TaldaDor.Constants;
 using program::TaldaDor.CSInterop;
 using program::TaldaDor.Database;
@@ -43,6 +45,13 @@ namespace TaldaDor.Tests
             Assert.StartsWith(" medicalsum.DxState = 'O''K' AND medicalsum.DxCounty IN ( 001,'A1''')", where);
             Assert.Contains("medicalsum.DxDate >= '20100101' AND medicalsum.DxDate <= '20101231' AND len(medicalsum.DxDate) = 8", where);
             Assert.Contains("Left(medicalsum.PSite,3) = 'C53'", where);
+
+            RegistryServer.Instance.Execute("delete from medicalsum where MedrefID = 8301; insert into medicalsum (MedrefID, PatientID, DxState, DxCounty, DxDate, PSite, HistTypeICDO3, BehaviorICDO3) " +
+                                            "values (8301, 8301, 'NM', '053', '20100704', 'C504', '8500', '3')");
+            where = ExtractManager.GetIncidentExtractResult(new DateTime(2010, 1, 1), new DateTime(2010, 12, 31), IncidentExtractIncludeOption.Dated, "NM", new List<string> { "053", "033" });
+            Assert.Contains("IN ( 053,033)", where);
+            DataTable found = ExtractManager.GetSQLQueryToolResults("select MedrefID, DxDate, PSite from medicalsum where " + where);
+            Assert.Equal("8301", found.Rows.Cast<DataRow>().Single()["MedrefID"].ToString());
         }
 
         [Fact]

@@ -24,6 +24,9 @@ namespace SqlServerStub
             sql = RewriteCalls(sql, "substring", a => "substr(" + string.Join(",", a) + ")");
             // SQL Server compares a string with a number as numbers.
             sql = Regex.Replace(sql, @"(substr\([^()]*\))(\s*(?:>=|<=|<>|!=|=|<|>)\s*-?\d+\b)", "cast($1 as integer)$2", RegexOptions.IgnoreCase);
+            // So does a column tested against bare numbers in a condition (not a SET's assignment).
+            sql = Regex.Replace(sql, @"(?<=\b(?:where|and|or|on|not|when)\s+|\(\s*)([a-z_]\w*(?:\.\w+)?)(?=\s*(?:(?:>=|<=|<>|!=|=|<|>)\s*-?\d+\b|in\s*\(\s*-?\d+\s*(?:,\s*-?\d+\s*)*\)))",
+                                "cast($1 as integer)", RegexOptions.IgnoreCase);
 
             sql = Regex.Replace(sql, "\u0001(\\d+)\u0001", m => literals[int.Parse(m.Groups[1].Value)]);
             // LIKE with a [...] class becomes GLOB, whose * and ? stand for % and _.

@@ -39,7 +39,7 @@ namespace TaldaDor.Tests
                 string[] v = c.Split(',');
                 server.Execute(string.Format(
                     "delete from patients where PatientID = {0}; delete from patients_2 where PatientID = {0}; delete from medicalsum where MedrefID = {0}; delete from medicalsum_2 where MedrefID = {0}; " +
-                    "insert into patients (PatientID, Race1, NameLast) values ({0}, '{7}', 'Case{0}'); insert into patients_2 (PatientID, Sex) values ({0}, '{8}'); " +
+                    "insert into patients (PatientID, Race1, LastName) values ({0}, '{7}', 'Case{0}'); insert into patients_2 (PatientID, Sex) values ({0}, '{8}'); " +
                     "insert into medicalsum (MedrefID, PatientID, DxState, DxDate, PSite, HistTypeICDO3, BehaviorICDO3, AgeDx, TypeRepSrc, FupUnusual, DxCounty, CensusPovInd) " +
                     "values ({0}, {0}, '{1}', '{2}', '{3}', '{4}', '{5}', '{6}', '{9}', '{10}', '033', '1'); " +
                     "insert into medicalsum_2 (MedrefID, RegNodPos, CSSSF1, CSSSF3, RxDateSurgery) values ({0}, '{11}', '{12}', '{13}', '{14}')", v));

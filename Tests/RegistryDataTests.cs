@@ -85,7 +85,8 @@ namespace TaldaDor.Tests
         {
             NaaccrRecord record = new NaaccrRecord(layout, NAACCRRecordLength.Abstract);
             string[][] values = { new[] { "PSite", site }, new[] { "HistTypeICDO3", "8500" }, new[] { "BehaviorICDO3", "3" }, new[] { "DxDate", "20150310" },
-                                  new[] { "Race1", "01" }, new[] { "Sex", "2" }, new[] { "NameLast", "Smith" }, new[] { "RegNodPos", "02" }, new[] { "CSExt", "100" } };
+                                  new[] { "Race1", "01" }, new[] { "Sex", "2" }, new[] { "LastName", "Smith" }, new[] { "FirstName", "Ann" },
+                                  new[] { "RepHosp", "H1" }, new[] { "FupUnusual", "0" }, new[] { "RegNodPos", "02" }, new[] { "CSExt", "100" } };
             foreach (string[] v in values) record.GetItemByName(v[0]).ItemValue = v[1];
             return record;
         }
@@ -110,11 +111,13 @@ namespace TaldaDor.Tests
             db.BeginTransaction();
             int medrefid = db.GetUpdateID("medrefid");
             Assert.Equal(0, db.GetUpdateID("absrefid"));
+            record.GetItemByName("FupUnusual").ItemValue = "4";
             db.AddMedicalSummary(record, medrefid, 7001, 7001, 1);
             db.CommitTransaction();
             Assert.Equal("01", db.GetSeqNumCentrByMedrefID(medrefid));
             Assert.Equal(medrefid.ToString(), RegistryServer.Instance.Scalar("select medrefid from abstracts where absrefid = 7001").ToString());
             Assert.Equal(DateTime.Today.ToString("yyyyMMdd"), RegistryServer.Instance.Scalar("select DateTumUpdated from medicalsum_2 where medrefid = " + medrefid));
+            Assert.Equal("4", RegistryServer.Instance.Scalar("select FupUnusual from medicalsum where medrefid = " + medrefid));
 
             db.BeginTransaction();
             int second = db.GetUpdateID("MEDREFID");
@@ -135,9 +138,8 @@ namespace TaldaDor.Tests
             DataTable abstracts = new DataTable();
             foreach (string c in new[] { "absrefid", "patientid", "psite", "lateral", "histtypeicdo3", "behavioricdo3", "dxdate", "facility", "medrefid", "lastname", "firstname", "status3" })
                 abstracts.Columns.Add(c);
-            RegistryServer.Instance.Execute("update abstracts set rephosp = 'H1' where absrefid = 7001");
             db.GetSourceRecordsForTumorLinkage(7001, 7001, consolidated, abstracts);
-            Assert.Equal("H1", abstracts.Rows[0]["facility"]);
+            Assert.Equal(new object[] { "H1", "Smith", "Ann" }, new[] { "facility", "lastname", "firstname" }.Select(c => abstracts.Rows[0][c]));
             Assert.Equal(",H1,", consolidated.Select("medrefid = " + medrefid)[0]["Facility"]);
             Assert.Equal(",", consolidated.Select("medrefid = " + second)[0]["Facility"]);
 

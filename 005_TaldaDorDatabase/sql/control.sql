@@ -87,6 +87,9 @@ INSERT INTO ctlnaaccr16 VALUES
 (3420, 'DerivedAJCC7M', 'Derived AJCC-7 M', 228, 230, 3, 'F', '', 0, NULL, 2, NULL, 76, -1, 'NAACCR', 'N'),
 (3422, 'DerivedAJCC7MDes', 'Derived AJCC-7 M Descript', 231, 231, 1, 'F', '', 0, NULL, 2, NULL, 77, -1, 'NAACCR', 'N'),
 (3430, 'DerivedAJCC7StGrp', 'Derived AJCC-7 Stage Grp', 232, 234, 3, 'F', '', 0, NULL, 2, NULL, 78, -1, 'NAACCR', 'N'),
-(2230, 'NameLast', 'Name--Last', 3340, 3379, 40, 'F', '', 0, 1, NULL, 1, 79, -1, 'NAACCR', 'N'),
+(2230, 'LastName', 'Name--Last', 3340, 3379, 40, 'F', '', 0, 1, NULL, 1, 79, -1, 'NAACCR', 'N'),
+(2240, 'FirstName', 'Name--First', 3380, 3419, 40, 'F', '', 0, 1, NULL, 1, 80, -1, 'NAACCR', 'N'),
+(540, 'RepHosp', 'Reporting Facility', 3420, 3429, 10, 'F', '', 0, NULL, NULL, 1, 81, -1, 'NAACCR', 'N'),
+(9500, 'FupUnusual', 'No-release Flags', 3430, 3431, 2, 'F', '', 0, NULL, 1, NULL, 82, -1, 'CRS', 'N'),
 (0, 'MedrefID', 'Medical Summary ID', 0, 0, 0, 'F', '', 0, NULL, NULL, NULL, 0, 0, 'CRS', 'N');
 UPDATE ctlnaaccr16 SET protected = -1 WHERE Fieldname IN ('PatientID', 'MedrefID');

@@ -4,7 +4,8 @@
 CREATE TABLE patients (
     PatientID int NOT NULL PRIMARY KEY,
     Race1 varchar(2) NULL,
-    NameLast varchar(40) NULL
+    LastName varchar(40) NULL,
+    FirstName varchar(40) NULL
 )
 GO
 CREATE TABLE patients_2 (
@@ -117,8 +118,7 @@ CREATE TABLE abstracts (
     PSite varchar(4) NULL,
     Lateral varchar(1) NULL,
     HistTypeICDO3 varchar(4) NULL,
-    BehaviorICDO3 varchar(1) NULL,
-    NameLast varchar(40) NULL
+    BehaviorICDO3 varchar(1) NULL
 )
 GO
 CREATE TABLE abstracts_2 (

@@ -82,11 +82,13 @@ namespace TaldaDor.Tests
         }
 
         [Fact]
-        public void WriteDerivedValues_FailsOnAnEmptyBehavior()
+        public void WriteDerivedValues_TakesAnEmptyBehaviorAndGradeAsASpace()
         {
             NaaccrRecord record = Record("C504", "8500");
             record.GetItemByName("BehaviorICDO3").ItemValue = "";
-            Assert.Throws<IndexOutOfRangeException>(() => CS.WriteDerivedValues(ref record, true, true, true, true));
+            record.GetItemByName("Grade").ItemValue = "";
+            CS.WriteDerivedValues(ref record, true, true, true, true);
+            Assert.Equal("020550", Value(record, "CSVerInputOrig"));
         }
 
         [Fact]

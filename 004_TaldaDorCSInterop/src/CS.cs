@@ -804,11 +804,10 @@ using System.Runtime.InteropServices;
            card.diagnosis_year = naaccrrecord.NAACCRItems[naaccrrecord.GetItemByName("DxDate").ItemNumber].ItemValue.PadRight(4).Substring(0, 4).ToCharArray();
            card.csver_original = naaccrrecord.NAACCRItems[naaccrrecord.GetItemByName("CSVerInputOrig").ItemNumber].ItemValue.PadRight(6).ToCharArray();
 
-           // Behav and grade are read outside any try block. An empty ItemValue makes
-           // ToCharArray()[0] throw IndexOutOfRangeException, and the whole call fails before the
-           // calculation runs.
-           card.behav = naaccrrecord.NAACCRItems[naaccrrecord.GetItemByName("BehaviorICDO3").ItemNumber].ItemValue.ToCharArray()[0];
-           card.grade = naaccrrecord.NAACCRItems[naaccrrecord.GetItemByName("Grade").ItemNumber].ItemValue.ToCharArray()[0];
+           // Behav and grade are read outside any try block. An empty ItemValue is padded to a
+           // space, like the other inputs, so the calculation still runs.
+           card.behav = naaccrrecord.NAACCRItems[naaccrrecord.GetItemByName("BehaviorICDO3").ItemNumber].ItemValue.PadRight(1).ToCharArray()[0];
+           card.grade = naaccrrecord.NAACCRItems[naaccrrecord.GetItemByName("Grade").ItemNumber].ItemValue.PadRight(1).ToCharArray()[0];
 
            try
            {

@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using program::TaldaDor.CRSPlus.Classes;
 using program::TaldaDor.CRSPlus.Forms;
@@ -134,6 +136,17 @@ namespace TaldaDor.Tests
         }
 
         [Fact]
+        public void Extract_GivesACaseWithoutHistologyNoSchema()
+        {
+            Connect(false);
+            // 6002 comes after the breast case 6001, whose schema writes site-specific factor 1.
+            RegistryServer.Instance.Execute("update medicalsum set HistTypeICDO3 = '' where MedrefID = 6002; update medicalsum_2 set CSSSF1 = '030' where MedrefID = 6002");
+            ExtractReportViewer report;
+            Assert.Equal(new[] { "4 records extracted." }, Extract(out report));
+            Assert.Equal("   ", Item(File.ReadAllLines(output).Single(l => Item(l, 390) == "20110620"), 2880));
+        }
+
+        [Fact]
         public void Extract_ForCER_WritesEverySiteSpecificFactorAndNinesForTheSuppressedOnes()
         {
             Connect(true);
@@ -155,6 +168,47 @@ namespace TaldaDor.Tests
             RegistryServer.Instance.Execute("update medicalsum set FupUnusual = '0' where MedrefID = 6005");
             Assert.Contains("Invalid re-release flag values found in MedicalSum.FupUnusual field.", shown.Single());
             Assert.Null(report);
+        }
+    }
+
+    [Collection("WINDIR")]
+    public class ProgramTests
+    {
+        [Fact]
+        public void Main_EndsAfterTellingThatTheRegistryCannotBeReached()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "taldador-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "crsplus.ini"), "[Databases]\nRegistry=server=127.0.0.1,1;database=registry;user id=crsplus;password=crsplus;Connect Timeout=2\n");
+            string old = Environment.GetEnvironmentVariable("WINDIR");
+            Environment.SetEnvironmentVariable("WINDIR", dir);
+            MethodInfo main = typeof(NPCRCallforData).Assembly.GetType("TaldaDor.CRSPlus.Forms.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
+            bool opened = false, running = true;
+            // Closes the start window, should it open, so that the test ends either way.
+            Thread closer = new Thread(() =>
+            {
+                while (Volatile.Read(ref running))
+                {
+                    foreach (NPCRCallforData f in Application.OpenForms.OfType<NPCRCallforData>().Where(f => f.IsHandleCreated).ToList())
+                    {
+                        opened = true;
+                        f.BeginInvoke((Action)f.Close);
+                    }
+                    Thread.Sleep(100);
+                }
+            }) { IsBackground = true };
+            closer.Start();
+            try
+            {
+                Assert.Single(MessageBoxes.Close(() => main.Invoke(null, null)));
+            }
+            finally
+            {
+                Volatile.Write(ref running, false);
+                closer.Join();
+                Environment.SetEnvironmentVariable("WINDIR", old);
+            }
+            Assert.False(opened);
         }
     }
 }

@@ -52,8 +52,10 @@ namespace TaldaDor.CRSPlus.Forms
             }
             catch(Exception ex)
             {
-                // A connection failure is only reported; the form still opens afterwards.
+                // A connection failure is reported and ends the program; the form needs the
+                // connections.
                 MessageBox.Show (ex.Message + "\r\n" + s);
+                return;
             }
 
             //Step 3: Connect to database and open form.

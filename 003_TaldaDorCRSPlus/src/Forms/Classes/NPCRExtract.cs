@@ -279,9 +279,12 @@ namespace TaldaDor.CRSPlus.Forms.Classes
                     {
                          SchemaNumber = CS.CStage_get_schema_number(PSite, HistTypeICDO3, new string(' ', 20));
                     }
+                    else
+                    {
+                         SchemaNumber = 0;
+                    }
 
-                    // SchemaNumber is not reset for each record. When PSite or histology is blank,
-                    // the schema number from the previous record is used again for this one.
+                    // When PSite or histology is blank, the record has no schema.
                     if (SchemaNumber > 0 & SchemaNumber <= SchemaCount)
                     {
                         SchemaName = CS.GetSchemaName(SchemaNumber);
@@ -417,6 +420,7 @@ namespace TaldaDor.CRSPlus.Forms.Classes
                 log.Write("\r\n" + rpx.Message + "\r\nRecords = " + ExtractCount + "\r\nMaxFileSize = " + MaxFileSize + 
                     "\r\nTotalRecords = " + TotalRecords + "\r\nRecords per File = " + FileRecordMax + 
                     "\r\nCurrent File = " + TempFileName + "\r\n Trace = " + trace);
+                waitform.Close();
                 throw new TaldaDorException("NPCRExtract", "Extract", rpx.ToString());
             }
             catch (System.Exception ex)
@@ -425,6 +429,7 @@ namespace TaldaDor.CRSPlus.Forms.Classes
                 log2.Write("\r\n" + ex.Message + "\r\nRecords = " + ExtractCount + "\r\nMaxFileSize = " + MaxFileSize + 
                     "\r\nTotalRecords = " + TotalRecords + "\r\nRecords per File = " + FileRecordMax + 
                     "\r\nCurrent File = " + TempFileName + "\r\n Trace = " + trace);
+                waitform.Close();
                 throw new TaldaDorException("NPCRExtract", "Extract", ex.ToString());
             }
             finally
@@ -447,7 +452,7 @@ namespace TaldaDor.CRSPlus.Forms.Classes
                 // CombineFiles builds a command only for two or three pieces. For any other count
                 // the command text is empty, and only the logged arguments show it.
                 CombineFiles(OutputFileName, FileNumber);                
-                waitform.Message = "Extaction complete. Preparing reports... /r/nSince multiple files were created\r\n" +
+                waitform.Message = "Extaction complete. Preparing reports... \r\nSince multiple files were created\r\n" +
                               "                              the extract output file may not be available until concatenation completes. You will\r\n" +
                               "                              see a DOS window open when contatenation starts and will close automatically when concatenation completes."; waitform.Refresh();
             }
@@ -483,10 +488,12 @@ namespace TaldaDor.CRSPlus.Forms.Classes
             }           
             catch (TaldaDorException rpx)
             {                
+                waitform.Close();
                 throw new TaldaDorException("NPCRExtract", "Extract", rpx.Message);
             }
             catch (System.Exception ex)
             {
+                waitform.Close();
                 throw new TaldaDorException("NPCRExtract", "Extract", ex.Message);
             }
         }

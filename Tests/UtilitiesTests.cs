@@ -34,6 +34,7 @@ namespace TaldaDor.Tests
             string where = StringFunctions.BuildWhereForListAndRange("PSite", "C180-C189,C199,C200-C209,C21'0", false);
             Assert.Equal("((PSite>='C180' AND PSite<='C189') OR (PSite>='C200' AND PSite<='C209')) OR PSite IN ('C199', 'C21''0')", where);
             Assert.Equal("Age IN (10, 20)", StringFunctions.BuildWhereForListAndRange("Age", "10,20", true));
+            Assert.Equal("((PSite>='C180' AND PSite<='C189')) OR PSite IN ('C199')", StringFunctions.BuildWhereForListAndRange("PSite", "C199, C180-C189", false));
         }
 
         [Fact]
@@ -49,6 +50,7 @@ namespace TaldaDor.Tests
             string where = new xStringFunctions().BuildWhereForListAndRange("Hist", "8000-8005,8010-8046,9421", true);
             Assert.Equal("((Hist>=8000 AND Hist<=8005) OR (Hist>=8010 AND Hist<=8046)) OR Hist IN (9421)", where);
             Assert.Equal("County IN ('O''Brien')", new xStringFunctions().BuildWhereForListAndRange("County", "O'Brien", false));
+            Assert.Equal("((PSite>='C180' AND PSite<='C189')) OR PSite IN ('C199')", new xStringFunctions().BuildWhereForListAndRange("PSite", "C199, C180-C189", false));
             Assert.Throws<Exception>(() => new xStringFunctions().BuildWhereForListAndRange("Age", "x", true));
         }
 
@@ -58,6 +60,14 @@ namespace TaldaDor.Tests
             Assert.True(xStringFunctions.ExistsInList("a150", "a1-a200,a400"));
             Assert.True(xStringFunctions.ExistsInList("A400", "a1-a200, a400"));
             Assert.False(xStringFunctions.ExistsInList("a500", "a1-a200,a400"));
+            Assert.True(xStringFunctions.ExistsInList("9", "1-10"));
+            Assert.False(xStringFunctions.ExistsInList("11", "1-10"));
+        }
+
+        [Fact]
+        public void xIsWord_FindsTheTextBetweenTheDelimitersAsAWord()
+        {
+            Assert.True(xStringFunctions.IsWord(" cancer "));
         }
     }
 

@@ -43,9 +43,9 @@ namespace TaldaDor.Utilities
                 // clean the match of the mid( ) wrapper
                 string cleaned_expr = m.Value.Replace("mid(", "").Replace(")", "");
                 int tmp_len = cleaned_expr.Split(',')[0].Length;
-                // Starts at or past the text length are left unevaluated, so the mid() stays in
-                // the output.
-                if (int.Parse(cleaned_expr.Split(',')[1].ToString()) >= tmp_len) continue;
+                // Starts past the text length are left unevaluated, so the mid() stays in the
+                // output; a start equal to the length (1-based) takes the last character.
+                if (int.Parse(cleaned_expr.Split(',')[1].ToString()) > tmp_len) continue;
                 // Skips lengths reaching past the end; e.g. text of 6, start 2 allows length up to
                 // 5.
                 if (int.Parse(cleaned_expr.Split(',')[2].ToString()) > (tmp_len - int.Parse(cleaned_expr.Split(',')[1].ToString()) + 1)) continue;

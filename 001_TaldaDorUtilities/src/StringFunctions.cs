@@ -137,10 +137,11 @@ namespace TaldaDor.Utilities
                         {
                             if (!IsNumeric)
                             {
-                                // Quotes are doubled so bound text cannot close the literal; the
-                                // field name is inserted unescaped.
-                                tmpwhere_range = "(" + DtaFieldName + ">='" + r.Split('-')[0].Replace("'", "''") + "' AND " + DtaFieldName +
-                                                 "<='" + r.Split('-')[1].Replace("'", "''") + "')";
+                                // Quotes are doubled so bound text cannot close the literal, and the
+                                // bounds are trimmed like the list items; the field name is inserted
+                                // unescaped.
+                                tmpwhere_range = "(" + DtaFieldName + ">='" + r.Split('-')[0].Trim().Replace("'", "''") + "' AND " + DtaFieldName +
+                                                 "<='" + r.Split('-')[1].Trim().Replace("'", "''") + "')";
                             }
                             else
                             {
@@ -154,8 +155,8 @@ namespace TaldaDor.Utilities
                         {
                             if (!IsNumeric)
                             {
-                                tmpwhere_range = tmpwhere_range + " OR (" + DtaFieldName + ">='" + r.Split('-')[0].Replace("'", "''") +
-                                                 "' AND " + DtaFieldName + "<='" + r.Split('-')[1].Replace("'", "''") + "')";
+                                tmpwhere_range = tmpwhere_range + " OR (" + DtaFieldName + ">='" + r.Split('-')[0].Trim().Replace("'", "''") +
+                                                 "' AND " + DtaFieldName + "<='" + r.Split('-')[1].Trim().Replace("'", "''") + "')";
                             }
                             else
                             {
@@ -247,7 +248,8 @@ namespace TaldaDor.Utilities
             //this function checks if a string is a word
             //1) the first and last character of the string need to be a delimiter
             //2) there needs to be any number of characters before the last character
-            string Delimiters = "\\b" + str.Substring(1, str.Length - 2) + "\\b";
+            if (str.Length < 2) return false;
+            string Delimiters = "\\b" + Regex.Escape(str.Substring(1, str.Length - 2)) + "\\b";
             return Regex.IsMatch(str, Delimiters);
         }
     }

@@ -21,7 +21,16 @@ namespace TaldaDor.Database
                 if (tmplist[i].IndexOf("-") > 0)
                 {
                     minmax = tmplist[i].Split('-');
-                    if (checkvalue.CompareTo(minmax[0].Trim()) >= 0 && checkvalue.CompareTo(minmax[1].Trim()) <= 0)
+                    // Numbers compare as numbers, so 9 lies in 1-10; other values compare as text.
+                    decimal number, min, max;
+                    if (decimal.TryParse(checkvalue, NumberStyles.Float, CultureInfo.InvariantCulture, out number) &&
+                        decimal.TryParse(minmax[0], NumberStyles.Float, CultureInfo.InvariantCulture, out min) &&
+                        decimal.TryParse(minmax[1], NumberStyles.Float, CultureInfo.InvariantCulture, out max))
+                    {
+                        if (number >= min && number <= max)
+                            isin = true;
+                    }
+                    else if (checkvalue.CompareTo(minmax[0].Trim()) >= 0 && checkvalue.CompareTo(minmax[1].Trim()) <= 0)
                     {
                         isin = true;
                     }
@@ -68,6 +77,8 @@ namespace TaldaDor.Database
             string result = string.Empty;
             if (n <= Input.Length)
                 result = Input.Substring(Input.Length - n);
+            else
+                result = Input;
             return result;
         }
 
@@ -196,7 +207,7 @@ namespace TaldaDor.Database
                             //first time
                             if (IsNumeric == false)
                             {
-                                whereRange = "(" + DtaFieldName + ">=" + QuoteLiteral(s.Split('-')[0]) + " AND " + DtaFieldName + "<=" + QuoteLiteral(s.Split('-')[1]) + ")";
+                                whereRange = "(" + DtaFieldName + ">=" + QuoteLiteral(s.Split('-')[0].Trim()) + " AND " + DtaFieldName + "<=" + QuoteLiteral(s.Split('-')[1].Trim()) + ")";
                             }
                             else
                             {
@@ -208,7 +219,7 @@ namespace TaldaDor.Database
                             if (IsNumeric == false)
                             {
                                 //each further range is another alternative, so it is joined with OR
-                                whereRange = whereRange + " OR (" + DtaFieldName + ">=" + QuoteLiteral(s.Split('-')[0]) + " AND " + DtaFieldName + "<=" + QuoteLiteral(s.Split('-')[1]) + ")";
+                                whereRange = whereRange + " OR (" + DtaFieldName + ">=" + QuoteLiteral(s.Split('-')[0].Trim()) + " AND " + DtaFieldName + "<=" + QuoteLiteral(s.Split('-')[1].Trim()) + ")";
                             }
                             else
                             {
@@ -317,7 +328,8 @@ namespace TaldaDor.Database
         // verify that str contains a word exactly as spelled.
         public static bool IsWord(string str)
         {
-            string strCriteria = "\b" + str.Substring(1, str.Length - 2) + "\b";
+            if (str.Length < 2) return false;
+            string strCriteria = "\\b" + System.Text.RegularExpressions.Regex.Escape(str.Substring(1, str.Length - 2)) + "\\b";
 
             bool bMatch = System.Text.RegularExpressions.Regex.IsMatch(str, strCriteria);
             return bMatch;

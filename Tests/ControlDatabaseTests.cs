@@ -59,11 +59,11 @@ namespace TaldaDor.Tests
         }
 
         [Fact]
-        public void CountyLookup_ListsTheStatesCountiesWithNumberAsLabel()
+        public void CountyLookup_ListsTheStatesCountiesWithNumberAsValue()
         {
             DataTable t = lookups.getCountyLookup("OR");
-            Assert.Equal(new[] { "001", "051" }, Column(t, "label"));
-            Assert.Equal(new[] { "Baker", "Multnomah" }, Column(t, "value"));
+            Assert.Equal(new[] { "001", "051" }, Column(t, "value"));
+            Assert.Equal(new[] { "Baker", "Multnomah" }, Column(t, "label"));
             Assert.Empty(lookups.getCountyLookup(null).Rows.Cast<DataRow>());
         }
 

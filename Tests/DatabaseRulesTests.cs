@@ -46,12 +46,15 @@ namespace TaldaDor.Tests
             Assert.Contains("medicalsum.DxDate >= '20100101' AND medicalsum.DxDate <= '20101231' AND len(medicalsum.DxDate) = 8", where);
             Assert.Contains("Left(medicalsum.PSite,3) = 'C53'", where);
 
-            RegistryServer.Instance.Execute("delete from medicalsum where MedrefID = 8301; insert into medicalsum (MedrefID, PatientID, DxState, DxCounty, DxDate, PSite, HistTypeICDO3, BehaviorICDO3) " +
-                                            "values (8301, 8301, 'NM', '053', '20100704', 'C504', '8500', '3')");
+            // A squamous lung cancer counts (only skin takes the skin histologies out); an in situ
+            // cervix of another state and year does not.
+            RegistryServer.Instance.Execute("delete from medicalsum where MedrefID in (8301, 8302, 8303); insert into medicalsum (MedrefID, PatientID, DxState, DxCounty, DxDate, PSite, HistTypeICDO3, BehaviorICDO3) " +
+                                            "values (8301, 8301, 'NM', '053', '20100704', 'C504', '8500', '3'), (8302, 8302, 'NM', '053', '20100801', 'C341', '8070', '3'), " +
+                                            "(8303, 8303, 'TX', '001', '20150101', 'C530', '8070', '2')");
             where = ExtractManager.GetIncidentExtractResult(new DateTime(2010, 1, 1), new DateTime(2010, 12, 31), IncidentExtractIncludeOption.Dated, "NM", new List<string> { "053", "033" });
             Assert.Contains("IN ( 053,033)", where);
             DataTable found = ExtractManager.GetSQLQueryToolResults("select MedrefID, DxDate, PSite from medicalsum where " + where);
-            Assert.Equal("8301", found.Rows.Cast<DataRow>().Single()["MedrefID"].ToString());
+            Assert.Equal(new[] { "8301", "8302" }, found.Rows.Cast<DataRow>().Select(r => r["MedrefID"].ToString()).OrderBy(m => m));
         }
 
         [Fact]

@@ -39,6 +39,8 @@ namespace TaldaDor.Tests
             foreach (DataRow r in fields.Rows) { r["DisplayID"] = 5; r["Label"] = r["Label"] + "!"; }
             display.SaveDisplayFields(fields);
             Assert.Equal("Sex!", display.getDisplay(5)[220].Friendlyname);
+            fields.Columns.Remove("DisplayID");
+            Assert.Throws<ArgumentException>(() => display.SaveDisplayFields(fields));
 
             DataTable types = display.GetDisplayTypes();
             Assert.Equal("-- Please Select --", types.Rows[0]["DisplayName"]);
@@ -65,6 +67,9 @@ namespace TaldaDor.Tests
             DataTable read = edits.ReadEditConfigExceptions(3);
             Assert.Equal("Primary Site, Laterality", read.Rows.Cast<DataRow>().Single()["editname"]);
             Assert.Equal(true, read.Rows[0]["suppress"]);
+            options.Rows.Add(null, false, false, false, false, false);
+            Assert.ThrowsAny<Exception>(() => edits.UpdateIndividualEditOptions(3, options));
+            Assert.Equal("Primary Site, Laterality", edits.ReadEditConfigExceptions(3).Rows.Cast<DataRow>().Single()["editname"]);
             edits.RegistryDB.BeginTransaction();
             Assert.Single(edits.ReadEditConfigExceptions(3).Rows.Cast<DataRow>());
             edits.RegistryDB.RollbackTransaction();
@@ -168,6 +173,7 @@ namespace TaldaDor.Tests
             Assert.Throws<TaldaDorException>(() => db.GetAbstract(-5, ref Nothing));
             Assert.Throws<TaldaDorException>(() => db.GetSeqNumCentrByMedrefID(-5));
             Assert.Contains("Abstract record not found", Assert.Throws<TaldaDorException>(() => db.GetSourceRecordsForTumorLinkage(-5, -5, new DataTable(), new DataTable())).Message);
+            Assert.Empty(db.GetTumorsByPatientID(-5, ref Nothing));
         }
 
         private static NaaccrRecord Nothing;

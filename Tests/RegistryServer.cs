@@ -49,8 +49,11 @@ namespace TaldaDor.Tests
             AppDomain.CurrentDomain.ProcessExit += stop;
             if (server.StandardOutput.ReadLine() != "ready") throw new Exception("The SQL Server stand-in did not start.");
             ConnectionString = "server=127.0.0.1," + port + ";database=registry;user id=crsplus;password=crsplus";
-            UserManager.ConnectionString = ConnectionString;
-            ExtractManager.ConnectionString = ConnectionString;
+            // Their own connections share a pool as small as their calls allow (an extract's fields
+            // are read while the extract is), so that a call that leaves one open makes a later
+            // call wait for one and fail.
+            UserManager.ConnectionString = ConnectionString + ";Max Pool Size=1;Connect Timeout=5";
+            ExtractManager.ConnectionString = ConnectionString + ";Max Pool Size=2;Connect Timeout=5";
         }
 
         /// <summary>

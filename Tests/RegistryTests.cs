@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using System.Text.RegularExpressions;
 using program::TaldaDor;
 using program::TaldaDor.Database;
 using program::TaldaDor.Entity;
@@ -20,9 +21,9 @@ namespace TaldaDor.Tests
         [Fact]
         public void Users_AreAddedAuthenticatedGivenRolesListedAndDeleted()
         {
-            List<string> shown = MessageBoxes.Close(() => Assert.True(UserManager.AddNewUser("um1", "Una Mason", true, false, true, false, true)));
-            Assert.Contains("temporary password of 'guest'", shown.Single());
-            CRSUser user = UserManager.Authenticate("um1", "guest");
+            string password = TemporaryPassword(MessageBoxes.Close(() => Assert.True(UserManager.AddNewUser("um1", "Una Mason", true, false, true, false, true))));
+            Assert.Null(UserManager.Authenticate("um1", "guest"));
+            CRSUser user = UserManager.Authenticate("um1", password);
             Assert.Equal("Una Mason", user.Name);
             Assert.True(user.Admin && user.Editor && user.TableEditor);
             Assert.False(user.Viewer || user.Consolidator || user.LoggedIn);
@@ -34,20 +35,25 @@ namespace TaldaDor.Tests
             Assert.True(user.Consolidator && user.Viewer && !user.Admin);
 
             MessageBoxes.Close(() => Assert.True(UserManager.DeleteUser("um1")));
-            Assert.Null(UserManager.Authenticate("um1", "guest"));
+            Assert.DoesNotContain(UserManager.GetUserList(), u => u.UserId == "um1");
+        }
+
+        private static string TemporaryPassword(List<string> shown)
+        {
+            return Regex.Match(shown.Single(), "created with the temporary password of '([^']+)'").Groups[1].Value;
         }
 
         [Fact]
         public void ChangePassword_RefusesMismatchShortAndWrongPasswords()
         {
-            MessageBoxes.Close(() => UserManager.AddNewUser("um2", "Ulf", false, false, false, true, false));
+            string password = TemporaryPassword(MessageBoxes.Close(() => UserManager.AddNewUser("um2", "Ulf", false, false, false, true, false)));
             Assert.Contains("already exists", MessageBoxes.Close(() => Assert.False(UserManager.AddNewUser("um2", "Ulf", false, false, false, true, false))).Single());
-            Assert.Contains("do not match", MessageBoxes.Close(() => Assert.False(UserManager.ChangePassword("um2", "guest", "abcd", "abce"))).Single());
-            Assert.Contains("at least 4", MessageBoxes.Close(() => Assert.False(UserManager.ChangePassword("um2", "guest", "abc", "abc"))).Single());
+            Assert.Contains("do not match", MessageBoxes.Close(() => Assert.False(UserManager.ChangePassword("um2", password, "abcd", "abce"))).Single());
+            Assert.Contains("at least 4", MessageBoxes.Close(() => Assert.False(UserManager.ChangePassword("um2", password, "abc", "abc"))).Single());
             Assert.Contains("not correct", MessageBoxes.Close(() => Assert.False(UserManager.ChangePassword("um2", "nope", "abcd", "abcd"))).Single());
-            MessageBoxes.Close(() => Assert.True(UserManager.ChangePassword("um2", "guest", "abcd", "abcd")));
+            MessageBoxes.Close(() => Assert.True(UserManager.ChangePassword("um2", password, "abcd", "abcd")));
             Assert.NotNull(UserManager.Authenticate("um2", "abcd"));
-            Assert.Null(UserManager.Authenticate("um2", "guest"));
+            Assert.Null(UserManager.Authenticate("um2", password));
         }
     }
 }
@@ -85,6 +91,9 @@ namespace TaldaDor.Tests
             Assert.Equal(loaded.SelectStatement, ExtractManager.GetExtractWizardHelperById(id, layout).SelectStatement);
             Assert.Contains(ExtractManager.GetAllSavedExtracts(layout), e => e.ExtractID == id && e.WhereClause == helper.WhereClause);
             Assert.Contains("Breast cases", ExtractManager.getExistingExtracts());
+            ExtractWizardHelper missing = null;
+            Assert.Contains("did not return any data", MessageBoxes.Close(() => missing = ExtractManager.GetExtractWizardHelperById(-1, layout)).Single());
+            Assert.Null(missing.ExtractFields);
         }
 
         [Fact]
@@ -104,16 +113,23 @@ namespace TaldaDor.Tests
             DataTable refused = null;
             Assert.Contains("Only Select statements", MessageBoxes.Close(() => refused = ExtractManager.GetSQLQueryToolResults("update Users set Name = 'x'")).Single());
             Assert.Empty(refused.Columns);
+            RegistryServer.Instance.Execute("create table QueryToolKept (Kept int)");
+            Assert.Contains("Only Select statements", MessageBoxes.Close(() => ExtractManager.GetSQLQueryToolResults("drop table QueryToolKept")).Single());
+            RegistryServer.Instance.Execute("drop table QueryToolKept");
         }
 
         [Fact]
         public void GetRelationalIntegrityData_ListsTheOrphanRows()
         {
-            RegistryServer.Instance.Execute("delete from medicalsum where MedrefID = 9001; insert into medicalsum (MedrefID, PatientID) values (9001, 99001)");
+            Func<bool> listed = () => ExtractManager.GetRelationalIntegrityData().Tables[0].Rows.Cast<DataRow>().Any(r => r["MedrefID"].ToString() == "9001");
+            RegistryServer.Instance.Execute("delete from medicalsum where MedrefID = 9001");
+            Assert.False(listed());
+            RegistryServer.Instance.Execute("insert into medicalsum (MedrefID, PatientID) values (9001, 99001)");
             DataSet orphans = ExtractManager.GetRelationalIntegrityData();
             Assert.Equal(4, orphans.Tables.Count);
             Assert.Contains(orphans.Tables[0].Rows.Cast<DataRow>(), r => r["MedrefID"].ToString() == "9001");
             RegistryServer.Instance.Execute("delete from medicalsum where MedrefID = 9001");
+            Assert.False(listed());
         }
     }
 }

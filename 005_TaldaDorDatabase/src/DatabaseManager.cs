@@ -422,7 +422,7 @@ namespace TaldaDor.Database
                     trace = 6;
                 }
                 else
-                { throw new TaldaDorException("DatabaseManager", "GetSourceRecordsForTumorLinkage", "Abstract record not found", new ExceptionParameter[] { new ExceptionParameter("AbsrefID", AbsrefID.ToString()) }); }
+                { dr.Close(); throw new TaldaDorException("DatabaseManager", "GetSourceRecordsForTumorLinkage", "Abstract record not found", new ExceptionParameter[] { new ExceptionParameter("AbsrefID", AbsrefID.ToString()) }); }
                 // The reader must be closed before the next query runs on the same connection.
                 dr.Close();
                 trace = 7;
@@ -523,18 +523,20 @@ namespace TaldaDor.Database
                 { comm = new SqlCommand("Select * from medicalsum inner join medicalsum_2 on medicalsum.medrefid = medicalsum_2.medrefid inner join medicalsum_3 on medicalsum.medrefid = medicalsum_3.medrefid where PatientID = " + PatientID.ToString()); }
                 comm.CommandTimeout = CommandTimeout;
                 comm.Connection = Connection;
-                SqlDataReader dr = comm.ExecuteReader();
-                while (dr.Read())
+                using (SqlDataReader dr = comm.ExecuteReader())
                 {
-                    NaaccrRecord tumorRecord = new NaaccrRecord(_naaccrlayout, (NAACCRRecordLength)22824);
-                    foreach (KeyValuePair<int, NaaccrItem> itm in tumorRecord)
+                    while (dr.Read())
                     {
-                        if (itm.Value.ItemMedicalTable > 0)
-                        { itm.Value.ItemValue = dr[itm.Value.ItemShortName].ToString(); }
+                        NaaccrRecord tumorRecord = new NaaccrRecord(_naaccrlayout, (NAACCRRecordLength)22824);
+                        foreach (KeyValuePair<int, NaaccrItem> itm in tumorRecord)
+                        {
+                            if (itm.Value.ItemMedicalTable > 0)
+                            { itm.Value.ItemValue = dr[itm.Value.ItemShortName].ToString(); }
+                        }
+                        records.Add(tumorRecord);
                     }
-                    records.Add(tumorRecord);
+                    dr.Close();
                 }
-                dr.Close();
                 return records;
             }
             catch (Exception e) { throw new TaldaDorException("DatabaseManager", "GetTumorsByPatientID", e.ToString(), new ExceptionParameter[] { new ExceptionParameter("PatientID", PatientID.ToString()) }); }
@@ -551,9 +553,10 @@ namespace TaldaDor.Database
             {
                 if (IdName.ToUpper() == "MEDREFID")
                 {
-                    SqlCommand comm = new SqlCommand("select baseid from baseids where baseidname = 'medicalsum'", Connection);
+                    SqlCommand comm = new SqlCommand("select baseid from baseids with (updlock) where baseidname = 'medicalsum'", Connection);
                     // The read and the write share the caller's transaction, so a rollback also
-                    // restores the counter.
+                    // restores the counter; the update lock keeps another transaction from reading
+                    // the same counter until this one ends.
                     if (IsTransactionInProgress)
                     { comm.Transaction = _trans; }
                     else
@@ -587,7 +590,7 @@ namespace TaldaDor.Database
                     comm.ExecuteNonQuery();
                 }
             }
-            catch (Exception e) { throw new TaldaDorException("DatabaseManager", "LinkAbstract", e.ToString(), new ExceptionParameter[] { new ExceptionParameter("AbsrefID", AbsrefID.ToString()), new ExceptionParameter("MedrefID", MedrefID.ToString()), new ExceptionParameter("SeqNumCentr", SeqNumCentr.ToString()) }); }
+            catch (Exception e) { throw new TaldaDorException("DatabaseManager", "LinkAbstract", e.ToString(), new ExceptionParameter[] { new ExceptionParameter("AbsrefID", AbsrefID.ToString()), new ExceptionParameter("MedrefID", MedrefID.ToString()), new ExceptionParameter("SeqNumCentr", SeqNumCentr ?? string.Empty) }); }
         }
         /// <summary>
         /// Inserts one abstract across four tables. Abstract table numbers 1, 2, 4 and 8 map to

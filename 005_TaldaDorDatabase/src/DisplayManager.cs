@@ -96,6 +96,7 @@ namespace TaldaDor.Database
             catch (Exception)
             {
                 t.Rollback();
+                throw;
             }
         }
 

@@ -40,27 +40,35 @@ namespace TaldaDor.Database
 			cmd.Parameters.AddWithValue("@ConfigID", ConfigID);
 
 			cmd.Transaction = transaction;
-			cmd.ExecuteNonQuery();
-
-			foreach (DataRow dr in dt.Rows)
+			try
 			{
-				cmd = new SqlCommand();
-				cmd.Connection = RegistryDB.RegistryConnection;
-				cmd.CommandText = "insert into EditConfigExceptions(configid, editname, noskip, suppress, skipempty, skipfail, suppresswarn)\r\n" +
-					"                    values(@ConfigID, @EditName, @NoSkip, @Suppress, @SkipEmpty, @SkipFail, @SuppressWarn)";
-				cmd.Parameters.AddWithValue("@ConfigID", ConfigID);
-				cmd.Parameters.AddWithValue("@EditName", dr["EditName"]);
-				cmd.Parameters.AddWithValue("@NoSkip", dr["NoSkip"]);
-				cmd.Parameters.AddWithValue("@Suppress", dr["Suppress"]);
-				cmd.Parameters.AddWithValue("@SkipEmpty", dr["SkipEmpty"]);
-				cmd.Parameters.AddWithValue("@SkipFail", dr["SkipFail"]);
-				cmd.Parameters.AddWithValue("@SuppressWarn", dr["SuppressWarn"]);
-
-				cmd.Transaction = transaction;
 				cmd.ExecuteNonQuery();
-			}
 
-			transaction.Commit();
+				foreach (DataRow dr in dt.Rows)
+				{
+					cmd = new SqlCommand();
+					cmd.Connection = RegistryDB.RegistryConnection;
+					cmd.CommandText = "insert into EditConfigExceptions(configid, editname, noskip, suppress, skipempty, skipfail, suppresswarn)\r\n" +
+						"                    values(@ConfigID, @EditName, @NoSkip, @Suppress, @SkipEmpty, @SkipFail, @SuppressWarn)";
+					cmd.Parameters.AddWithValue("@ConfigID", ConfigID);
+					cmd.Parameters.AddWithValue("@EditName", dr["EditName"]);
+					cmd.Parameters.AddWithValue("@NoSkip", dr["NoSkip"]);
+					cmd.Parameters.AddWithValue("@Suppress", dr["Suppress"]);
+					cmd.Parameters.AddWithValue("@SkipEmpty", dr["SkipEmpty"]);
+					cmd.Parameters.AddWithValue("@SkipFail", dr["SkipFail"]);
+					cmd.Parameters.AddWithValue("@SuppressWarn", dr["SuppressWarn"]);
+
+					cmd.Transaction = transaction;
+					cmd.ExecuteNonQuery();
+				}
+
+				transaction.Commit();
+			}
+			catch (System.Exception)
+			{
+				transaction.Rollback();
+				throw;
+			}
 		}
 
     }

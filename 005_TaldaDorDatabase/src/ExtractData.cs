@@ -29,7 +29,7 @@ namespace TaldaDor.Database
 
             cmd.Connection = ControlConnection;
             cmd.CommandText = myControlQuery;
-            OleDbDataReader readControlRows = cmd.ExecuteReader();
+            using (OleDbDataReader readControlRows = cmd.ExecuteReader())
             if (readControlRows.Read())
             {
                 naaccrVersion = int.Parse(readControlRows[0].ToString());

@@ -34,9 +34,10 @@ namespace TaldaDor.Database
         {
             DataTable _dtSQL = new DataTable();
 
-            if (strSQL.ToUpper().Contains("INSERT") || strSQL.ToUpper().Contains("UPDATE") || strSQL.ToUpper().Contains("DELETE"))
+            if (strSQL.ToUpper().Contains("INSERT") || strSQL.ToUpper().Contains("UPDATE") || strSQL.ToUpper().Contains("DELETE") ||
+                strSQL.ToUpper().Contains("DROP") || strSQL.ToUpper().Contains("TRUNCATE") || strSQL.ToUpper().Contains("EXEC") || strSQL.ToUpper().Contains("ALTER"))
             {
-                MessageBox.Show("You cannot run a query that does an insert, update or delete.   Only Select statements are allowed.");
+                MessageBox.Show("You cannot run a query that does an insert, update, delete, drop, truncate, exec or alter.   Only Select statements are allowed.");
                 return _dtSQL;
             }
             else
@@ -179,7 +180,7 @@ namespace TaldaDor.Database
 
             try
             {
-                SqlCommand cm = new SqlCommand("select baseid from baseids where baseidname = 'ExtractID'", cn, tran);
+                SqlCommand cm = new SqlCommand("select baseid from baseids with (updlock) where baseidname = 'ExtractID'", cn, tran);
 
                 _extractID = int.Parse(cm.ExecuteScalar().ToString()) + 1;
 
@@ -263,20 +264,28 @@ namespace TaldaDor.Database
                 cn.Open();
 
 
-            SqlCommand cmd = new SqlCommand(_select, cn);
-            cmd.Parameters.AddWithValue("@ExtractID", ExtractID);
-
-            DataTable _dtExt = new DataTable();
-            SqlDataAdapter _da = new SqlDataAdapter(cmd);
-            _da.Fill(_dtExt);
-
-            if (_dtExt.Rows.Count == 1)
+            try
             {
-                ret = PopulateExtractWizardHelper(_dtExt.Rows[0], ExtractID, NAACCRDictionary);
+                SqlCommand cmd = new SqlCommand(_select, cn);
+                cmd.Parameters.AddWithValue("@ExtractID", ExtractID);
 
+                DataTable _dtExt = new DataTable();
+                SqlDataAdapter _da = new SqlDataAdapter(cmd);
+                _da.Fill(_dtExt);
+
+                if (_dtExt.Rows.Count == 1)
+                {
+                    ret = PopulateExtractWizardHelper(_dtExt.Rows[0], ExtractID, NAACCRDictionary);
+
+                }
+
+                return ret;
             }
-
-            return ret;
+            finally
+            {
+                if (cn.State == ConnectionState.Open)
+                    cn.Close();
+            }
 
         }
 
@@ -291,13 +300,21 @@ namespace TaldaDor.Database
             if (cn.State == ConnectionState.Closed)
                 cn.Open();
 
-            SqlCommand cm = new SqlCommand("sp_Relational_Integrity_Check", cn);
-            cm.CommandType = CommandType.StoredProcedure;
+            try
+            {
+                SqlCommand cm = new SqlCommand("sp_Relational_Integrity_Check", cn);
+                cm.CommandType = CommandType.StoredProcedure;
 
-            DataSet ret = new DataSet();
-            SqlDataAdapter da = new SqlDataAdapter(cm);
-            da.Fill(ret);
-            return ret;
+                DataSet ret = new DataSet();
+                SqlDataAdapter da = new SqlDataAdapter(cm);
+                da.Fill(ret);
+                return ret;
+            }
+            finally
+            {
+                if (cn.State == ConnectionState.Open)
+                    cn.Close();
+            }
         }
 
         /// <summary>
@@ -316,19 +333,27 @@ namespace TaldaDor.Database
                               ,isNull([Type], 0) As Type
                               ,isNull([Seq], 0) As Seq
                               ,IsNull([OrderBy], -1) As OrderBy
-                          FROM [BELLEVEL_PRIRARIO_TaldaDor].[dbo].[extractfields]
+                          FROM [dbo].[extractfields]
                          Where ExtractID = @ExtractID";
 
             SqlConnection cn = new SqlConnection(ConnectionString);
             if (cn.State == ConnectionState.Closed)
                 cn.Open();
-            SqlCommand cmd = new SqlCommand(_query, cn);
-
-            cmd.Parameters.AddWithValue("@ExtractID", ExtractID);
-
             DataTable _dt = new DataTable();
-            SqlDataAdapter _da = new SqlDataAdapter(cmd);
-            _da.Fill(_dt);
+            try
+            {
+                SqlCommand cmd = new SqlCommand(_query, cn);
+
+                cmd.Parameters.AddWithValue("@ExtractID", ExtractID);
+
+                SqlDataAdapter _da = new SqlDataAdapter(cmd);
+                _da.Fill(_dt);
+            }
+            finally
+            {
+                if (cn.State == ConnectionState.Open)
+                    cn.Close();
+            }
 
             List<ExtractField> fields = new List<ExtractField>();
 
@@ -413,7 +438,8 @@ namespace TaldaDor.Database
                     sb.Append(item.TableName + "." + item.FieldName + ", ");
             }
 
-            sb.Remove(sb.Length - 2, 2);
+            if (ret.ExtractFields.Count > 0)
+                sb.Remove(sb.Length - 2, 2);
             ret.SelectStatement = sb.ToString();
             return ret;
 
@@ -459,6 +485,7 @@ namespace TaldaDor.Database
                 if (_dt.Rows.Count != 1)
                 {
                     MessageBox.Show("The ExtractID :" + ExtractID.ToString() + "did not return any data", "CRSPlus");
+                    return new ExtractWizardHelper();
                 }
 
                 ExtractWizardHelper ret = PopulateExtractWizardHelper(_dt.Rows[0], ExtractID, NAACCRDictionary);
@@ -469,6 +496,11 @@ namespace TaldaDor.Database
             catch (Exception ex)
             {
                 throw ex;
+            }
+            finally
+            {
+                if (cn.State == ConnectionState.Open)
+                    cn.Close();
             }
 
         }
@@ -515,6 +547,11 @@ namespace TaldaDor.Database
             {
                 throw ex;
             }
+            finally
+            {
+                if (cn.State == ConnectionState.Open)
+                    cn.Close();
+            }
 
         }
 
@@ -531,7 +568,7 @@ namespace TaldaDor.Database
                                                         string strState, List<string> counties)
         {
             StringBuilder whereClause = new StringBuilder();
-            const string strInSitu = " AND (medicalsum.BehaviorICDO3 = '2' OR medicalsum.BehaviorICDO3 = '3') AND NOT ((Left(medicalsum.PSite,3)='C44' AND (Convert(smallint, medicalsum.HistTypeICDO3) >= 8000 AND Convert(smallint, medicalsum.HistTypeICDO3) <= 8004)  OR (Convert(smallint, medicalsum.HistTypeICDO3) >= 8050  AND Convert(smallint, medicalsum.HistTypeICDO3) <= 8082)  OR (Convert(smallint, medicalsum.HistTypeICDO3) >= 8090  AND Convert(smallint, medicalsum.HistTypeICDO3) <= 8110))) OR (Left(medicalsum.PSite,3) = 'C53' AND medicalsum.BehaviorICDO3 = '2')";
+            const string strInSitu = " AND (medicalsum.BehaviorICDO3 = '2' OR medicalsum.BehaviorICDO3 = '3') AND NOT ((Left(medicalsum.PSite,3)='C44' AND ((Convert(smallint, medicalsum.HistTypeICDO3) >= 8000 AND Convert(smallint, medicalsum.HistTypeICDO3) <= 8004)  OR (Convert(smallint, medicalsum.HistTypeICDO3) >= 8050  AND Convert(smallint, medicalsum.HistTypeICDO3) <= 8082)  OR (Convert(smallint, medicalsum.HistTypeICDO3) >= 8090  AND Convert(smallint, medicalsum.HistTypeICDO3) <= 8110))) OR (Left(medicalsum.PSite,3) = 'C53' AND medicalsum.BehaviorICDO3 = '2'))";
             whereClause.Append(" medicalsum.DxState = '" + (strState ?? string.Empty).Replace("'", "''") + "'");
 
             if (counties.Count > 0)

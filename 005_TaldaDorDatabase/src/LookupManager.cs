@@ -239,8 +239,8 @@ namespace TaldaDor.Database
                 _da.SelectCommand = cm;
                 _da.Fill(_dt);
 
-                _dt.Columns[0].ColumnName = "label";
-                _dt.Columns[1].ColumnName = "value"; 
+                _dt.Columns[0].ColumnName = "value";
+                _dt.Columns[1].ColumnName = "label"; 
 
             }
             catch (Exception ex)

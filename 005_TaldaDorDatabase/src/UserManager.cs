@@ -58,6 +58,13 @@ namespace TaldaDor.Database
                 MessageBox.Show("An Error occured trying to update user roles.   The error is: " + ex.Message, "CRSPlus Password Management");
                 return false;
             }
+            finally
+            {
+                if (con.State == System.Data.ConnectionState.Open)
+                {
+                    con.Close();
+                }
+            }
 
         }
 
@@ -123,7 +130,8 @@ namespace TaldaDor.Database
             {
 
                 string sql = @"INSERT into Users values (
-                            @UserID, 'guest', @Name, 0, @Admin, @Editor, @Viewer, @Consolidator, 0, 0, @TableEditor)";
+                            @UserID, @Password, @Name, 0, @Admin, @Editor, @Viewer, @Consolidator, 0, 0, @TableEditor)";
+                string password = TemporaryPassword();
 
                 //set up the connection
                 SqlConnection con = new SqlConnection(ConnectionString);
@@ -135,6 +143,7 @@ namespace TaldaDor.Database
                     //create the command object, add the parameters and execute the query
                     SqlCommand comm = new SqlCommand(sql, con);
                     comm.Parameters.AddWithValue("@UserID", UserID);
+                    comm.Parameters.AddWithValue("@Password", password);
                     comm.Parameters.AddWithValue("@Name", Name);
                     comm.Parameters.AddWithValue("@Admin", isAdmin);
                     comm.Parameters.AddWithValue("@Editor", IsEditor);
@@ -144,7 +153,7 @@ namespace TaldaDor.Database
                     comm.ExecuteNonQuery();
 
                     //if we get here it worked ok
-                    MessageBox.Show("User " + UserID + " has been created with the temporary password of 'guest'." +
+                    MessageBox.Show("User " + UserID + " has been created with the temporary password of '" + password + "'." +
                                     "   Once user logs in they can go to administration menu and select change password option to set their own password.", "CRSPlus Password Management");
                     return true;
                 }
@@ -153,6 +162,13 @@ namespace TaldaDor.Database
                 {
                     MessageBox.Show("An Error occured trying to update user roles.   The error is: " + ex.Message, "CRSPlus Password Management");
                     return false;
+                }
+                finally
+                {
+                    if (con.State == System.Data.ConnectionState.Open)
+                    {
+                        con.Close();
+                    }
                 }
             }
             else
@@ -205,6 +221,13 @@ namespace TaldaDor.Database
                 MessageBox.Show("An Error occured trying to update user roles.   The error is: " + ex.Message, "CRSPlus Password Management");
                 return false;
             }
+            finally
+            {
+                if (con.State == System.Data.ConnectionState.Open)
+                {
+                    con.Close();
+                }
+            }
 
         }
 
@@ -246,6 +269,13 @@ namespace TaldaDor.Database
                 {
                     MessageBox.Show("An Error occured trying to update the password.   The error is: " + ex.Message, "CRSPlus Password Management");
                     return false;
+                }
+                finally
+                {
+                    if (con.State == System.Data.ConnectionState.Open)
+                    {
+                        con.Close();
+                    }
                 }
             }
             else
@@ -407,6 +437,23 @@ namespace TaldaDor.Database
                 throw new Exception("Error in PopulateUser: " + ex.Message + ", trace = " + trace);
             }
             return result;
+        }
+
+        /// <summary>
+        /// A new account's temporary password: 7 random characters of 32 easily told apart (256
+        /// is a multiple of 32, so each is as likely), so that no account starts with a password
+        /// anyone knows beforehand.
+        /// </summary>
+        private static string TemporaryPassword()
+        {
+            const string characters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
+            byte[] random = new byte[7];
+            using (System.Security.Cryptography.RandomNumberGenerator generator = System.Security.Cryptography.RandomNumberGenerator.Create())
+                generator.GetBytes(random);
+            char[] password = new char[random.Length];
+            for (int i = 0; i < random.Length; i++)
+                password[i] = characters[random[i] % characters.Length];
+            return new string(password);
         }
 
         /// <summary>

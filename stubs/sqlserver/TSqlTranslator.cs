@@ -15,6 +15,8 @@ namespace SqlServerStub
             sql = Regex.Replace(sql, "'(?:[^']|'')*'", m => { literals.Add(m.Value); return "\u0001" + (literals.Count - 1) + "\u0001"; });
 
             sql = Regex.Replace(sql, @"(\[\w+\]\.)?\[dbo\]\.|\bdbo\.", "", RegexOptions.IgnoreCase);
+            // The update lock hint goes: SQLite locks the whole file for a writing transaction.
+            sql = Regex.Replace(sql, @"\bwith\s*\(\s*updlock\s*\)", "", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"\bint\s+identity\s*\(\s*\d+\s*,\s*\d+\s*\)", "INTEGER", RegexOptions.IgnoreCase);
             sql = Regex.Replace(sql, @"^(\s*delete)\s+(?!from\b)", "$1 from ", RegexOptions.IgnoreCase);
             sql = RewriteCalls(sql, "convert", a => "cast(" + a[1] + " as " + (Regex.IsMatch(a[0], "int", RegexOptions.IgnoreCase) ? "integer" : "text") + ")");

@@ -177,11 +177,6 @@ namespace TaldaDor.Tests
         [Fact]
         public void Main_EndsAfterTellingThatTheRegistryCannotBeReached()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "taldador-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "crsplus.ini"), "[Databases]\nRegistry=server=127.0.0.1,1;database=registry;user id=crsplus;password=crsplus;Connect Timeout=2\n");
-            string old = Environment.GetEnvironmentVariable("WINDIR");
-            Environment.SetEnvironmentVariable("WINDIR", dir);
             MethodInfo main = typeof(NPCRCallforData).Assembly.GetType("TaldaDor.CRSPlus.Forms.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic);
             bool opened = false, running = true;
             // Closes the start window, should it open, so that the test ends either way.
@@ -200,13 +195,13 @@ namespace TaldaDor.Tests
             closer.Start();
             try
             {
-                Assert.Single(MessageBoxes.Close(() => main.Invoke(null, null)));
+                TestDatabases.WithIni("[Databases]\nRegistry=server=127.0.0.1,1;database=registry;user id=crsplus;password=crsplus;Connect Timeout=2\n",
+                                      () => Assert.Single(MessageBoxes.Close(() => main.Invoke(null, null))));
             }
             finally
             {
                 Volatile.Write(ref running, false);
                 closer.Join();
-                Environment.SetEnvironmentVariable("WINDIR", old);
             }
             Assert.False(opened);
         }

@@ -1,6 +1,5 @@
 extern alias program;
 using System;
-using System.IO;
 using System.Text;
 using program::TaldaDor.CRSPlus.Forms.Classes;
 using program::TaldaDor.CSInterop;
@@ -17,21 +16,12 @@ namespace TaldaDor.Tests
         [Fact]
         public void IniReadValue_ReadsTheIniInTheWindowsFolder()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "taldador-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "crsplus.ini"), "[Other]\nRegistry=wrong\n[DATABASES]\n registry = server=host;database=reg \n");
-            string old = Environment.GetEnvironmentVariable("WINDIR");
-            Environment.SetEnvironmentVariable("WINDIR", dir);
-            try
+            TestDatabases.WithIni("[Other]\nRegistry=wrong\n[DATABASES]\n registry = server=host;database=reg \n", () =>
             {
                 Assert.Equal("server=host;database=reg", Interop.IniReadValue("Databases", "Registry"));
                 Assert.Equal("", Interop.IniReadValue("Databases", "catvals"));
                 Assert.Equal("", Interop.IniReadValue("Missing", "Registry"));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("WINDIR", old);
-            }
+            });
         }
     }
 

@@ -51,5 +51,26 @@ namespace TaldaDor.Tests
                     cmd.ExecuteNonQuery();
             }
         }
+
+        /// <summary>
+        /// Runs the action with WINDIR naming a folder of its own that holds crsplus.ini with the
+        /// given text, as the start command sets it; WINDIR is put back afterwards.
+        /// </summary>
+        public static void WithIni(string ini, Action action)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "taldador-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            File.WriteAllText(Path.Combine(dir, "crsplus.ini"), ini);
+            string old = Environment.GetEnvironmentVariable("WINDIR");
+            Environment.SetEnvironmentVariable("WINDIR", dir);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WINDIR", old);
+            }
+        }
     }
 }

@@ -6,10 +6,10 @@ set -euo pipefail
 top=$(cd "$(dirname "$0")" && pwd)
 run="$top/build/run"
 rm -rf "$run" && mkdir -p "$run"
-sqlite3 "$run/control.db" < "$top/005_TaldaDorDatabase/sql/control.sql"
-sqlite3 "$run/catvals.db" < "$top/005_TaldaDorDatabase/sql/catvals.sql"
-cp "$top/003_TaldaDorCRSPlus/crsplus.ini" "$run/"
-mono "$top/build/sqlserver/SqlServerStub.exe" 14330 "$run/registry.db" "$top/005_TaldaDorDatabase/sql/registry.sql" > "$run/sqlserver.log" 2>&1 &
+sqlite3 "$run/control.db" < "$top/TaldaDor/Database/sql/control.sql"
+sqlite3 "$run/catvals.db" < "$top/TaldaDor/Database/sql/catvals.sql"
+cp "$top/TaldaDor/CRSPlus/crsplus.ini" "$run/"
+mono "$top/build/sqlserver/SqlServerStub.exe" 14330 "$run/registry.db" "$top/TaldaDor/Database/sql/registry.sql" > "$run/sqlserver.log" 2>&1 &
 server=$!
 trap 'kill $server 2>/dev/null' EXIT
 until grep -q ready "$run/sqlserver.log"; do

@@ -39,7 +39,7 @@ namespace TaldaDor.Tests
             Process server = Process.Start(new ProcessStartInfo("mono")
             {
                 Arguments = "\"" + Path.Combine(TestDatabases.Root, "build", "sqlserver", "SqlServerStub.exe") + "\" " + port + " \"" + file + "\" \"" +
-                            Path.Combine(TestDatabases.Root, "005_TaldaDorDatabase", "sql", "registry.sql") + "\"",
+                            Path.Combine(TestDatabases.Root, "TaldaDor", "Database", "sql", "registry.sql") + "\"",
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
                 RedirectStandardError = true

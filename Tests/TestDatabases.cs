@@ -24,7 +24,7 @@ namespace TaldaDor.Tests
                 cn.Open();
                 using (SqliteCommand cmd = cn.CreateCommand())
                 {
-                    cmd.CommandText = File.ReadAllText(Path.Combine(Root, "005_TaldaDorDatabase", "sql", script));
+                    cmd.CommandText = File.ReadAllText(Path.Combine(Root, "TaldaDor", "Database", "sql", script));
                     cmd.ExecuteNonQuery();
                 }
             }

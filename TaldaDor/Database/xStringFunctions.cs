@@ -34,20 +34,11 @@ namespace TaldaDor.Database
                     {
                         isin = true;
                     }
-                    else
-                    {
-                        isin = isin;
-                    }
                 }
 
                 else if (checkvalue.ToUpper() == tmplist[i].Trim().ToUpper())
                 {
                     isin = true;
-                }
-
-                else
-                {
-                    isin = isin;
                 }
             }
 

@@ -137,7 +137,7 @@ namespace TaldaDor.Database
                     item.ItemSection = "";
                     // Dictionary.Add throws on a duplicate item number. Only TaldaDorException
                     // is caught here, so parse and duplicate errors pass up unwrapped.
-                    _naaccrlayout.Add(((int)item.ItemNumber), item);
+                    _naaccrlayout.Add(item.ItemNumber, item);
                     AbstractTables = 4;
                     PatientTables = 2;
                     if (MedicalSumTables != 3)
@@ -145,7 +145,7 @@ namespace TaldaDor.Database
                 }
             }
             catch (TaldaDorException ex) { throw new TaldaDorException("DatabaseManager", "ReadRecordLayout", ex.ToString(), new ExceptionParameter[] { }); }
-            return new NaaccrRecord(_naaccrlayout, (NAACCRRecordLength)22824);
+            return new NaaccrRecord(_naaccrlayout, NAACCRRecordLength.Abstract);
         }
         /// <summary>
         /// Finds the control table flagged current (-1) and returns its usable rows plus the
@@ -502,7 +502,7 @@ namespace TaldaDor.Database
                 foreach (KeyValuePair<int, NaaccrItem> itm in record)
                 {
                     if (itm.Value.ItemAbstractTable > 0)
-                    { itm.Value.ItemValue = dt.Rows[0][itm.Value.ItemShortName.ToString()].ToString(); }
+                    { itm.Value.ItemValue = dt.Rows[0][itm.Value.ItemShortName].ToString(); }
                 }
             }
             catch (Exception e) { throw new TaldaDorException("DatabaseManager", "GetAbstract", e.ToString(), new ExceptionParameter[] { new ExceptionParameter("AbsrefID", AbsrefID.ToString()) }); }
@@ -527,7 +527,7 @@ namespace TaldaDor.Database
                 {
                     while (dr.Read())
                     {
-                        NaaccrRecord tumorRecord = new NaaccrRecord(_naaccrlayout, (NAACCRRecordLength)22824);
+                        NaaccrRecord tumorRecord = new NaaccrRecord(_naaccrlayout, NAACCRRecordLength.Abstract);
                         foreach (KeyValuePair<int, NaaccrItem> itm in tumorRecord)
                         {
                             if (itm.Value.ItemMedicalTable > 0)
@@ -580,7 +580,7 @@ namespace TaldaDor.Database
                 SqlCommand comm = new SqlCommand();
                 comm.CommandTimeout = CommandTimeout;
                 comm.CommandText = "update abstracts set SeqNumcentr = @SeqNumCentr, MedrefID = " + MedrefID + ", Status1 = " + Status1 + ", Status2 = " + Status2 + ", Status3 = " + Status3 + ", StatusDate3 = '" + DateTime.Today.ToString("yyyyMMdd") + "'  where absrefid = " + AbsrefID;
-                comm.Parameters.AddWithValue("@SeqNumCentr", (object)SeqNumCentr ?? string.Empty);
+                comm.Parameters.AddWithValue("@SeqNumCentr", SeqNumCentr ?? string.Empty);
                 comm.Connection = Connection;
                 comm.ExecuteNonQuery();
                 // A zero Status3 clears StatusDate3 right after it was stamped.

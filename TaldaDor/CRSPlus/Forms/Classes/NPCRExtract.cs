@@ -199,9 +199,9 @@ namespace TaldaDor.CRSPlus.Forms.Classes
                 // and items that start beyond it are skipped.
                 int RecordMaxLen = 0;
                 if (OutputRecordType == "C")
-                    RecordMaxLen = 5564;
+                    RecordMaxLen = (int)NAACCRRecordLength.Confidential;
                 else
-                    RecordMaxLen = 3339;
+                    RecordMaxLen = (int)NAACCRRecordLength.Incidence;
 
                 StringBuilder record = new StringBuilder(new string(' ', RecordMaxLen));
                 // Newline bytes are not counted here, so every file runs a little over
@@ -371,18 +371,18 @@ namespace TaldaDor.CRSPlus.Forms.Classes
                     // These header items are written after the item loop, so they overwrite
                     // anything the loop put at the same positions. They are written with no
                     // padding, so each value must already be exactly its item's length.
-                    record.Remove(NAACCRLayout[50].ItemStart - 1, (int)NAACCRLayout[50].ItemLength);
+                    record.Remove(NAACCRLayout[50].ItemStart - 1, NAACCRLayout[50].ItemLength);
                     record.Insert(NAACCRLayout[50].ItemStart - 1, "160"); //Version 1.6
                     trace = 12;
-                    record.Remove(NAACCRLayout[30].ItemStart - 1, (int)NAACCRLayout[30].ItemLength);
+                    record.Remove(NAACCRLayout[30].ItemStart - 1, NAACCRLayout[30].ItemLength);
                     // RegistryType is an int here, so its decimal text is inserted. The result is
                     // shorter than the item if the number has fewer digits than the item length.
                     record.Insert(NAACCRLayout[30].ItemStart - 1, RegistryType); //Registry Type
                     trace = 13;
-                    record.Remove(NAACCRLayout[40].ItemStart - 1, (int)NAACCRLayout[40].ItemLength);
+                    record.Remove(NAACCRLayout[40].ItemStart - 1, NAACCRLayout[40].ItemLength);
                     record.Insert(NAACCRLayout[40].ItemStart - 1, RegistryID); //Registry ID
                     trace = 14;
-                    record.Remove(NAACCRLayout[10].ItemStart - 1, (int)NAACCRLayout[10].ItemLength);
+                    record.Remove(NAACCRLayout[10].ItemStart - 1, NAACCRLayout[10].ItemLength);
                     record.Insert(NAACCRLayout[10].ItemStart - 1, OutputRecordType); //NAACCR Record Type
                     trace = 15;
 
@@ -682,73 +682,73 @@ namespace TaldaDor.CRSPlus.Forms.Classes
             {                
                 if (e.Key == 2879)
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
 
                 if ((schema == "Brain" & e.Key == 2880))
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
 
                 if ((schema == "Breast" & e.Key.ToString().ExistsInList("2880, 2890, 2862, 2863, 2865, 2867, 2868, 2869")))
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
 
                 if ((schema == "CNSOther" & e.Key == 2880))
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
 
                 if ((schema == "CorpusAdenosarcoma" & e.Key == 2890))
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
 
                 if ((schema == "CorpusCarcinoma" & e.Key == 2890))
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
 
                 if ((schema == "CorpusSarcoma" & e.Key == 2890))
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
 
                 if ((schema == "IntracranialGland" & e.Key == 2880))
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
                 if ((schema == "Lung" & e.Key == 2880))
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
 
                 if ((schema == "Pleura" & e.Key == 2880))
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
                 // For Prostate, keys 2880, 2862 and 2864 are written only for diagnosis years 2011
                 // and later, while key 2900 is written for every year.
                 if ((schema == "Prostate" & (e.Key.ToString().ExistsInList("2880, 2862, 2864") & int.Parse(DxYear) >= 2011)) || schema == "Prostate" & e.Key == 2900)
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
                 if ((schema == "Retinoblastoma" & e.Key == 2880))
                 {
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                 }
             }
         }
@@ -775,7 +775,7 @@ namespace TaldaDor.CRSPlus.Forms.Classes
                         {
                             //Suppress these site specific factors but for the cases in the drop down options in the CSSchemaModel.xml load the default string in the extract.
                             string empty = new string('9', NAACCRLayout[e.Key].ItemLength);
-                            bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
+                            bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
                             bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, empty);
                             if (_debug)
                             {
@@ -789,8 +789,8 @@ namespace TaldaDor.CRSPlus.Forms.Classes
 
                     }
 
-                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, (int)NAACCRLayout[e.Key].ItemLength);
-                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight((int)NAACCRLayout[e.Key].ItemLength));
+                    bldr.Remove(NAACCRLayout[e.Key].ItemStart - 1, NAACCRLayout[e.Key].ItemLength);
+                    bldr.Insert(NAACCRLayout[e.Key].ItemStart - 1, e.Value.PadRight(NAACCRLayout[e.Key].ItemLength));
                     if (_debug)
                     {
                         Logger log5 = new Logger(Program.GetAppPath() + "\\extract.log");
@@ -1044,13 +1044,13 @@ namespace TaldaDor.CRSPlus.Forms.Classes
                         // The incidence count is malignant cases plus in situ bladder cases. The
                         // DCO percentage base adds benign brain cases. For example, 90 + 10 = 100
                         // cases and 5 DCO cases give "05.00%".
-                        Malignant = int.Parse(dr.MalignantCount.ToString()) + int.Parse(dr.InsituBladderCount.ToString());
+                        Malignant = dr.MalignantCount + dr.InsituBladderCount;
                         dr.NPCRIncidentCount = Malignant;
 
                         dr.DCOPercentBase = dr.NPCRIncidentCount + dr.BenignBrainCount;
 
                         //Calculate the DCO Percentage
-                        int medicalcasecount = int.Parse(dr["npcrincidentcount"].ToString());
+                        int medicalcasecount = dr.NPCRIncidentCount;
                         int DCOPctBase = medicalcasecount + dr.BenignBrainCount;
 
                         // When the base is zero the percentage keeps its preset "0.00%", which

@@ -13,30 +13,29 @@ namespace TaldaDor.CRSPlus.Forms
         [STAThread]
         static void Main()
         {
-            String s="";
-            String t="";
+            String registry="";
+            String control="";
 
             //Step 1: Read INI file.
             try
             {
-                s=Interop.IniReadValue("Databases","Registry");
+                registry=Interop.IniReadValue("Databases","Registry");
                 // Keeps only the text from "server" on, so anything before it in the Registry
                 // setting is dropped; if "server" is absent, IndexOf returns -1 and Substring
                 // throws, reaching the format message below.
-                s=s.Substring(s.ToLower().IndexOf("server"));
+                registry=registry.Substring(registry.ToLower().IndexOf("server"));
                 // Cuts the ";network" part and everything after it, but only when it follows the
                 // start of the trimmed string.
-                if(s.ToLower().IndexOf(";network")>0)
+                if(registry.ToLower().IndexOf(";network")>0)
                 {
-                    s=s.Substring(0,s.ToLower().IndexOf(";network"));
+                    registry=registry.Substring(0,registry.ToLower().IndexOf(";network"));
                 }
 
-                t=Interop.IniReadValue("Databases","control");
-                Interop.IniReadValue("Databases", "catvals");
+                control=Interop.IniReadValue("Databases","control");
             }
             catch(Exception ex)
             {
-                MessageBox.Show (ex.Message + "\r\nConnection string format may not be correct.\r\n Connection string: " + s);
+                MessageBox.Show (ex.Message + "\r\nConnection string format may not be correct.\r\n Connection string: " + registry);
                 return;
             }
 
@@ -46,22 +45,20 @@ namespace TaldaDor.CRSPlus.Forms
                 Global.db=new RegistryData();
                 // The last argument, 180, is passed to Connect along with the registry and control
                 // strings.
-                Global.NAACCRDictionary=Global.db.Connect(s, t, 180);
-                UserManager.ConnectionString=s;
+                Global.NAACCRDictionary=Global.db.Connect(registry, control, 180);
+                UserManager.ConnectionString=registry;
                 Global.db.CatvalsConnection=new OleDbConnection(Interop.IniReadValue("Databases","catvals"));
             }
             catch(Exception ex)
             {
                 // A connection failure is reported and ends the program; the form needs the
                 // connections.
-                MessageBox.Show (ex.Message + "\r\n" + s);
+                MessageBox.Show (ex.Message + "\r\n" + registry);
                 return;
             }
 
             //Step 3: Connect to database and open form.
             Application.EnableVisualStyles();
-			Application.SetCompatibleTextRenderingDefault(false);
-			Application.EnableVisualStyles();
 			Application.SetCompatibleTextRenderingDefault(false);
 			Application.Run(new NPCRCallforData());
         }

@@ -1068,9 +1068,9 @@ using System.Runtime.InteropServices;
 
            // All three flags are set to 1 whatever the calculate options are, and they stay at 1
            // even when the failure check below clears the values.
-           CS.SetItemValue(naaccrrecord, "DerivedTNMFlag", 1.ToString());
-           CS.SetItemValue(naaccrrecord, "DerivedSS77Flag", 1.ToString());
-           CS.SetItemValue(naaccrrecord, "DerivedSS2000Flag", 1.ToString());
+           CS.SetItemValue(naaccrrecord, "DerivedTNMFlag", "1");
+           CS.SetItemValue(naaccrrecord, "DerivedSS77Flag", "1");
+           CS.SetItemValue(naaccrrecord, "DerivedSS2000Flag", "1");
 
            //On any failure none of the derived values are kept.
            if (CS.DataCard.ErrorCode > 0)

@@ -82,7 +82,6 @@ namespace TaldaDor.Database
                 SqlDataAdapter adapt = new SqlDataAdapter(comm);
                 DataTable dt = new DataTable();
                 adapt.Fill(dt);
-                CRSUser p = new CRSUser();
                 if (dt.Rows.Count > 0)
                 {
                     return true;

@@ -249,8 +249,8 @@ namespace TaldaDor.Utilities
             //1) the first and last character of the string need to be a delimiter
             //2) there needs to be any number of characters before the last character
             if (str.Length < 2) return false;
-            string Delimiters = "\\b" + Regex.Escape(str.Substring(1, str.Length - 2)) + "\\b";
-            return Regex.IsMatch(str, Delimiters);
+            string Pattern = "\\b" + Regex.Escape(str.Substring(1, str.Length - 2)) + "\\b";
+            return Regex.IsMatch(str, Pattern);
         }
     }
 }

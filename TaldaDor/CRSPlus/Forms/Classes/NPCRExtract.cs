@@ -314,8 +314,7 @@ namespace TaldaDor.CRSPlus.Forms.Classes
                                     // after zero padding, so the one-character value is then
                                     // space-padded to the item length.
                                     if (HistTypeICDO3 == "9421" && ExtractFieldNumber == 523)
-                                        if (ExtractFieldNumber == 523)
-                                            ColVal = "3";
+                                        ColVal = "3";
 
                                     // Site-specific factor items are collected here rather than
                                     // written. The suppression rules below are skipped for them,

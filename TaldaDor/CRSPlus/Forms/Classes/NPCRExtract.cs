@@ -1049,22 +1049,19 @@ namespace TaldaDor.CRSPlus.Forms.Classes
                         dr.DCOPercentBase = dr.NPCRIncidentCount + dr.BenignBrainCount;
 
                         //Calculate the DCO Percentage
-                        int medicalcasecount = dr.NPCRIncidentCount;
-                        int DCOPctBase = medicalcasecount + dr.BenignBrainCount;
-
                         // When the base is zero the percentage keeps its preset "0.00%", which
                         // avoids dividing by zero.
-                        if (DCOPctBase > 0)
+                        if (dr.DCOPercentBase > 0)
                         {
-                            dr["dcopercent"] = string.Format("{0:00.00}%", (((float)dr.DCO / (float)DCOPctBase) * 100F));
+                            dr["dcopercent"] = string.Format("{0:00.00}%", (((float)dr.DCO / dr.DCOPercentBase) * 100F));
                         }
 
-                        if (medicalcasecount > 0)
+                        if (dr.NPCRIncidentCount > 0)
                         {
-                            dr.UnknownAgePercent = string.Format("{0:00.00}%", (((float)dr.UnknownAge / (float)medicalcasecount) * 100F));
-                            dr.UnknownRacePercent = string.Format("{0:00.00}%", (((float)dr.UnknownRace / (float)medicalcasecount) * 100F));
-                            dr.UnknownSexPercent = string.Format("{0:00.00}%", (((float)dr.UnknownSex / (float)medicalcasecount) * 100F));
-                            dr.UnknownCountyPercent = string.Format("{0:00.00}%", (((float)dr.UnknownCounty / (float)medicalcasecount) * 100F));
+                            dr.UnknownAgePercent = string.Format("{0:00.00}%", (((float)dr.UnknownAge / dr.NPCRIncidentCount) * 100F));
+                            dr.UnknownRacePercent = string.Format("{0:00.00}%", (((float)dr.UnknownRace / dr.NPCRIncidentCount) * 100F));
+                            dr.UnknownSexPercent = string.Format("{0:00.00}%", (((float)dr.UnknownSex / dr.NPCRIncidentCount) * 100F));
+                            dr.UnknownCountyPercent = string.Format("{0:00.00}%", (((float)dr.UnknownCounty / dr.NPCRIncidentCount) * 100F));
                         }
                     }
                 }
